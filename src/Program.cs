@@ -39,3 +39,20 @@ internal sealed class AppConfig {
 }
 
 internal sealed record BackupRequest(string Path7z, string SourcePath, string DestinationPathA, string? DestinationPathB, int KeepDaysA, int KeepDaysB, string ProfileName);
+
+internal static class Program {
+    private static int Main(string[] args) {
+        var configPath = args.Length > 0 ? args[0] : "config.json";
+        try {
+            var config = File.Exists(configPath)
+                ? JsonSerializer.Deserialize<AppConfig>(File.ReadAllText(configPath)) ?? new AppConfig()
+                : new AppConfig();
+            config.Normalize();
+            File.WriteAllText(configPath, JsonSerializer.Serialize(config, new JsonSerializerOptions { WriteIndented = true }));
+            return 0;
+        } catch (Exception exception) {
+            Console.Error.WriteLine(exception.Message);
+            return 1;
+        }
+    }
+}
