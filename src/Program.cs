@@ -49,6 +49,7 @@ internal static class Program {
                 : new AppConfig();
             config.Normalize();
             File.WriteAllText(configPath, JsonSerializer.Serialize(config, new JsonSerializerOptions { WriteIndented = true }));
+            Console.WriteLine(BackupCore.Run(new BackupRequest(config.Path7z, config.SourcePath, config.DestinationPathA, config.DestinationPathB, config.KeepDaysA, config.KeepDaysB, config.CompressionProfile)));
             return 0;
         } catch (Exception exception) {
             Console.Error.WriteLine(exception.Message);
