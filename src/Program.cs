@@ -23,9 +23,9 @@ internal sealed class AppConfig {
         // An empty or whitespace destination A falls back to the legacy "path_dst" value, so older
         // settings files that only set that key still load their destination.
         DestinationPathA = string.IsNullOrWhiteSpace(DestinationPathA)
-            ? (LegacyDestinationPath ?? "").Trim()
-            : DestinationPathA.Trim();
-        DestinationPathB = (DestinationPathB ?? "").Trim();
+            ? (LegacyDestinationPath ?? "").Trim().Trim('"')
+            : DestinationPathA.Trim().Trim('"');
+        DestinationPathB = (DestinationPathB ?? "").Trim().Trim('"');
         KeepDaysA = BackupCore.NormalizeKeepDays(KeepDaysA, 7);
         KeepDaysB = BackupCore.NormalizeKeepDays(KeepDaysB, 10);
         // An unknown profile name falls back to the first preset, so Profiles must never be empty.
